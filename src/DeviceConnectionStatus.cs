@@ -1,0 +1,14 @@
+namespace Prism.Modules.File
+{
+    /// <summary>
+    /// The converter handles every member except the last.
+    /// </summary>
+    public enum DeviceConnectionStatus
+    {
+        DEVCIE_STATE_CONNECTED,
+        DEVCIE_STATE_DISCONNECT,
+        DEVCIE_STATE_CONNECTING,
+        DEVCIE_STATE_DISCONNECTING,
+        DEVCIE_STATA_UNAVAILABLE,
+    }
+}
