@@ -32,7 +32,8 @@ namespace Prism.Modules.File
     } 
 
     /// <summary>
-    /// Maps print state to label text. DISCONNECT and DISCONNECTING both read as disconnected.
+    /// Maps print state to label text. DISCONNECT, DISCONNECTING and UNAVAILABLE all read as
+    /// disconnected.
     /// </summary>
     [ValueConversion(typeof(DeviceConnectionStatus), typeof(string))]
     public class PrintLbvConverter : IValueConverter
@@ -72,9 +73,10 @@ namespace Prism.Modules.File
                 case DeviceConnectionStatus.DEVCIE_STATE_DISCONNECT:
                     return disconnect;
                 case DeviceConnectionStatus.DEVCIE_STATE_DISCONNECTING:
+                case DeviceConnectionStatus.DEVCIE_STATA_UNAVAILABLE:
                     return disconnect;
                 default:
-                    // Any status outside the four known values throws.
+                    // Any value outside the enum throws.
                     throw new ArgumentException("BtnTextConverter");
             }
         }

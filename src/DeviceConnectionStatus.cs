@@ -1,7 +1,7 @@
 namespace Prism.Modules.File
 {
     /// <summary>
-    /// The converter handles every member except the last.
+    /// The converters handle every member.
     /// </summary>
     public enum DeviceConnectionStatus
     {

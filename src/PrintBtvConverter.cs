@@ -43,12 +43,13 @@ namespace Prism.Modules.File
                     return this.cancel;
                 case DeviceConnectionStatus.DEVCIE_STATE_CONNECTING:
                     return this.disconnect;
-                // Both disconnected states show the print caption.
+                // Both disconnected states and an unavailable device show the print caption.
                 case DeviceConnectionStatus.DEVCIE_STATE_DISCONNECT:
                     return this.print;
                 case DeviceConnectionStatus.DEVCIE_STATE_DISCONNECTING:
+                case DeviceConnectionStatus.DEVCIE_STATA_UNAVAILABLE:
                     return this.print;
-                // DEVCIE_STATA_UNAVAILABLE and undefined numeric values end here and throw.
+                // Undefined numeric values end here and throw.
                 default:
                     throw new System.ArgumentException("BtnTextConverter");
             }
