@@ -49,7 +49,7 @@ namespace Prism.Modules.File
                 // base value as is.
                 format.Data1++;
 
-                RegistryKey ro = rootKey.OpenSubKey(rootSubKey, false);
+                using (RegistryKey ro = rootKey.OpenSubKey(rootSubKey, false))
                 if (ro != null)
                 {
                     String[] list = ro.GetValueNames();
