@@ -281,13 +281,19 @@ namespace Prism.Modules.File
                 // with nothing between them.
                 uint buffsize = CommApi.GetSizeOf<CommApi.BD_ADDR>() + CommApi.GetSizeOf<SHELL_FILE_INFO>();
                 IntPtr pBuff = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)buffsize);
-                System.Runtime.InteropServices.Marshal.StructureToPtr(addr, pBuff, false);
-                // The second struct starts right after BD_ADDR, at offset sizeof(BD_ADDR).
-                System.Runtime.InteropServices.Marshal.StructureToPtr(sfi, (IntPtr)(pBuff.ToInt64() + CommApi.GetSizeOf<CommApi.BD_ADDR>()), true);
-                CommApi.BtTrayDispatcher.Invoke(FileProfileService.BttrayGuid, "COPYDATA_ID_SHELL_TRANSFER", pBuff, buffsize);
-                // Freed as soon as Invoke returns, so the receiver must be done with the buffer by
-                // then.
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(pBuff);
+                try
+                {
+                    System.Runtime.InteropServices.Marshal.StructureToPtr(addr, pBuff, false);
+                    // The second struct starts right after BD_ADDR, at offset sizeof(BD_ADDR).
+                    System.Runtime.InteropServices.Marshal.StructureToPtr(sfi, (IntPtr)(pBuff.ToInt64() + CommApi.GetSizeOf<CommApi.BD_ADDR>()), true);
+                    CommApi.BtTrayDispatcher.Invoke(FileProfileService.BttrayGuid, "COPYDATA_ID_SHELL_TRANSFER", pBuff, buffsize);
+                }
+                finally
+                {
+                    // Freed as soon as Invoke returns or throws, so the receiver must be done with
+                    // the buffer by then.
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(pBuff);
+                }
             }
             catch (System.Exception)
             {
