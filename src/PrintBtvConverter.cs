@@ -8,11 +8,11 @@ namespace Prism.Modules.File
     public class PrintBtvConverter : IValueConverter
     {
         private static readonly string PRINT_RESOURCE_ID = "DEVCIE_STATE_PRINT";
-        private static readonly string DISCONNECT_RESOURCE_ID = "DEVCIE_STATE_CONNECTING";
+        private static readonly string CONNECT_RESOURCE_ID = "DEVCIE_STATE_CONNECTING";
         private static readonly string CANCEL_RESOURCE_ID = "DEVCIE_STATE_SENDING";
 
         private string print;
-        private string disconnect;
+        private string connect;
         private string cancel;
 
         public PrintBtvConverter()
@@ -27,7 +27,7 @@ namespace Prism.Modules.File
         private void Initialize()
         {
             this.print = CommData.GetStringFromResource(PRINT_RESOURCE_ID);
-            this.disconnect = CommData.GetStringFromResource(DISCONNECT_RESOURCE_ID);
+            this.connect = CommData.GetStringFromResource(CONNECT_RESOURCE_ID);
             this.cancel = CommData.GetStringFromResource(CANCEL_RESOURCE_ID);
         }
 
@@ -42,7 +42,7 @@ namespace Prism.Modules.File
                 case DeviceConnectionStatus.DEVCIE_STATE_CONNECTED:
                     return this.cancel;
                 case DeviceConnectionStatus.DEVCIE_STATE_CONNECTING:
-                    return this.disconnect;
+                    return this.connect;
                 // Both disconnected states and an unavailable device show the print caption.
                 case DeviceConnectionStatus.DEVCIE_STATE_DISCONNECT:
                     return this.print;
