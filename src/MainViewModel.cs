@@ -22,9 +22,9 @@ namespace Prism.Modules.File
         /// and the local side.
         /// </summary>
         private static readonly int OBEXFileTransferServiceClassID_UUID16 = 0x1106;
-        private static readonly int OPPServiceClassID_UUID6 = 0x1105;
-        private static readonly int BIPServiceClassID_UUID6 = 0x111b;
-        private static readonly int BPPServiceClassID_UUID6 = 0x1123;
+        private static readonly int OPPServiceClassID_UUID16 = 0x1105;
+        private static readonly int BIPServiceClassID_UUID16 = 0x111b;
+        private static readonly int BPPServiceClassID_UUID16 = 0x1123;
         private DelegateCommand<object> browserCommand;
         private DelegateCommand<object> sendCommand;
         private DelegateCommand<object> printCommand;
@@ -176,8 +176,8 @@ namespace Prism.Modules.File
             get 
             {
                 // Send is shown if OPP or BIP is supported on both sides.
-                return ((!ApplicationInfo.Instance.IsServiceSupport(OPPServiceClassID_UUID6) || !CommData.isLocalSupport((ushort)OPPServiceClassID_UUID6))
-                       && (!ApplicationInfo.Instance.IsServiceSupport(BIPServiceClassID_UUID6) || !CommData.isLocalSupport((ushort)BIPServiceClassID_UUID6)))
+                return ((!ApplicationInfo.Instance.IsServiceSupport(OPPServiceClassID_UUID16) || !CommData.isLocalSupport((ushort)OPPServiceClassID_UUID16))
+                       && (!ApplicationInfo.Instance.IsServiceSupport(BIPServiceClassID_UUID16) || !CommData.isLocalSupport((ushort)BIPServiceClassID_UUID16)))
                     ? Visibility.Collapsed : Visibility.Visible;
             }
         }
@@ -186,7 +186,7 @@ namespace Prism.Modules.File
         {
             get 
             {
-                return (!ApplicationInfo.Instance.IsServiceSupport(BPPServiceClassID_UUID6) || !CommData.isLocalSupport((ushort)BPPServiceClassID_UUID6))
+                return (!ApplicationInfo.Instance.IsServiceSupport(BPPServiceClassID_UUID16) || !CommData.isLocalSupport((ushort)BPPServiceClassID_UUID16))
                     ? Visibility.Collapsed : Visibility.Visible;
             }
         }
