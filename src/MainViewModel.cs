@@ -25,7 +25,7 @@ namespace Prism.Modules.File
         private static readonly int OPPServiceClassID_UUID16 = 0x1105;
         private static readonly int BIPServiceClassID_UUID16 = 0x111b;
         private static readonly int BPPServiceClassID_UUID16 = 0x1123;
-        private DelegateCommand<object> browserCommand;
+        private DelegateCommand<object> browseCommand;
         private DelegateCommand<object> sendCommand;
         private DelegateCommand<object> printCommand;
         private IFileProfileService profileService;
@@ -40,7 +40,7 @@ namespace Prism.Modules.File
         /// </summary>
         private readonly double TimeOutTime = 3000; //millseconds
 
-        public MainViewModel(IEventAggregator arg)
+        public MainViewModel(IEventAggregator eventAggregator)
         {
             // Blocks Browse after each browse until this fires or an FTP status change resets it.
             ftpTrigger = new TimerTrigger(TimeOutTime);
@@ -62,7 +62,7 @@ namespace Prism.Modules.File
 
             Initialize();
 
-            arg.GetEvent<ViewRequestedEvent>().Subscribe(onBrowse);
+            eventAggregator.GetEvent<ViewRequestedEvent>().Subscribe(onBrowse);
 
             // Started last, so the first tick finds the commands already created.
             timerCheckFtpClientRegistered.Start();
@@ -99,10 +99,10 @@ namespace Prism.Modules.File
             BrowseCommand.RaiseCanExecuteChanged();
         }
 
-        public void onBrowse(string tmp)
+        public void onBrowse(string payload)
         {
             // Only the exact payload "onBrowse" acts. Any other event text is ignored.
-            if (tmp.Equals("onBrowse"))
+            if (payload.Equals("onBrowse"))
             {
                 profileService.Browse();
                 // Browse stays blocked until the trigger fires or FTP status changes.
@@ -112,12 +112,12 @@ namespace Prism.Modules.File
 
         public DelegateCommand<object> BrowseCommand
         {
-            get { return browserCommand; }
+            get { return browseCommand; }
             set
             {
-                if (value != browserCommand)
+                if (value != browseCommand)
                 {
-                    browserCommand = value;
+                    browseCommand = value;
                     RaisePropertyChanged("BrowseCommand");
                 }
             }
