@@ -268,8 +268,7 @@ namespace Prism.Modules.File
         {
             try
             {
-                string oldFileName = fileName;
-                if (!System.IO.File.Exists(oldFileName))
+                if (!System.IO.File.Exists(fileName))
                 {
                     return;
                 }
@@ -338,8 +337,7 @@ namespace Prism.Modules.File
         /// </summary>
         private bool IsInterestingEvent(CommApi.BD_ADDR addr)
         {
-            bool b = addr.addr.SequenceEqual(ApplicationInfo.Instance.Address.addr);
-            return b;
+            return addr.addr.SequenceEqual(ApplicationInfo.Instance.Address.addr);
         }
         private void OnConnectingProfile(CommApi.BD_ADDR addr)
         {
