@@ -39,15 +39,15 @@ namespace Prism.Modules.File
             string findKey = "BDAddr";
             int count = 0x10;
             RegistryKey rootKey = Registry.CurrentUser;
-            RawGuid format = CLSID_FOLDERVIEW1;
+            RawGuid clsid = CLSID_FOLDERVIEW1;
             string ExploreKeyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\CLSID\\";
             for (int i = 0; i < count; i++)
             {
-                string findKeyGuid = CommApi.ToString(format);
+                string findKeyGuid = CommApi.ToString(clsid);
                 string rootSubKey = ExploreKeyPath + findKeyGuid;
                 // Data1 is incremented after the key string is built, so the first probe uses the
                 // base value as is.
-                format.Data1++;
+                clsid.Data1++;
 
                 using (RegistryKey ro = rootKey.OpenSubKey(rootSubKey, false))
                 if (ro != null)
